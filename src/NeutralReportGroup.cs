@@ -315,9 +315,9 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
     private StyleNode _selectedReportItem;
     internal void SelectItem(StyleNode value)
     {
-      // Relies on the cached sorted columns having been built; a value that is not one of this
-      // group's columns clears the selection.
-      if (_sortedColumns.Contains(value)) 
+      // Reads SortedColumns, which rebuilds the cache that DataChanged may have cleared; a value
+      // that is not one of this group's columns clears the selection.
+      if (SortedColumns.Contains(value)) 
       {
         _selectedReportItem = value; 
       }

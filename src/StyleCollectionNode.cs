@@ -8,7 +8,6 @@ using System.Windows;
 using Pelrenor.PersonalISOGEN.ProjectManagerNet;
 using Pelrenor.PersonalISOGEN.ProjectManagerNet.Configuration;
 using Pelrenor.PersonalISOGEN.ProjectManagerNet.StyleHandling;
-using Pelrenor.PersonalISOGEN.ProjectManagerNet.ConfigurationV2;
 
 namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
 {

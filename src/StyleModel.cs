@@ -1,13 +1,10 @@
 using System;
-using Microsoft.Practices.ServiceLocation;
-using Pelrenor.PersonalISOGEN.ProjectManagerNet.ShipExchangeLink;
+using CommonServiceLocator;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Collections.Generic;
 using Pelrenor.PersonalISOGEN.ProjectManagerNet;
 using System.Linq;
-using Pelrenor.PersonalISOGEN.ISOGENControlPanel.Services;
-using Pelrenor.PersonalISOGEN.ISOGENControlPanel.Helpers;
 using System.Collections.ObjectModel;
 using System.Runtime.CompilerServices;
 using RuntimeBinder = Microsoft.CSharp.RuntimeBinder;
@@ -22,8 +19,8 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
 
         public string Name { get { return _style.StyleTemplateName; }}
         public string TemplatePath { get { return _style.StyleTemplatePath; } }
-        public string AppSchemaPath { get { return ""; } }
-        public string AttributeMapContext { get { return ""; } }
+        public string AppSchemaPath { get { return _style.ConfigConnection.Schemas[0].FullPath; } }
+        public string AttributeMapContext { get { return _style.Owner; } }
         public string HierarchyAsXml { get { return _style.GetStyleHierarchyAsXml(); } }
         public bool StyleWasMigrated { get; private set; }
         public bool CanWriteStyle { get { return _style.CanWrite; } }

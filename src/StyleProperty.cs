@@ -68,8 +68,8 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                 var valueUpdateType = Descriptor.DataType;
                 switch (valueUpdateType)
                 {
-                    case StyleConfigurationProperty.DataTypes.dtINT:
-                        // Numeric editors can supply doubles. For dtINT they are converted to
+                    case StyleConfigurationProperty.DataTypes.Int:
+                        // Numeric editors can supply doubles. For Int they are converted to
                         // Int32, which rounds to even, so 2.5 becomes 2 and 3.5 becomes 4.
                         Node[Name] = value is double ? Convert.ToInt32(value) : value;
                         break;

@@ -133,7 +133,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             {
                 // The gallery image service is fetched from the Prism service locator on every
                 // access, so a registered IGalleryImageService must exist before this is read.
-                var galleryImageService = (GalleryImages.IGalleryImageService)Microsoft.Practices.ServiceLocation.ServiceLocator.Current.
+                var galleryImageService = (GalleryImages.IGalleryImageService)CommonServiceLocator.ServiceLocator.Current.
                                                                 GetInstance(typeof(GalleryImages.IGalleryImageService));
                 return galleryImageService.GetOptionImages(_propertyConfig.FullPath);
             }
@@ -189,7 +189,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         /// <returns>the image if found, null otherwise</returns>
         public Drawing GetGalleryImage(string key)
         {
-            var galleryImageService = (GalleryImages.IGalleryImageService)Microsoft.Practices.ServiceLocation.ServiceLocator.Current.
+            var galleryImageService = (GalleryImages.IGalleryImageService)CommonServiceLocator.ServiceLocator.Current.
                                                                 GetInstance(typeof(GalleryImages.IGalleryImageService));
             return galleryImageService.GetOptionValueImage(_propertyConfig.FullPath, key);
         }

@@ -1,6 +1,6 @@
 using System.Windows.Media;
 using Pelrenor.PersonalISOGEN.ISOGENControlPanel.GalleryImages;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
 {
