@@ -157,7 +157,7 @@ namespace Pelrenor.PersonalISOGEN.ProjectManagerNet.StyleHandling
 
         PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties()
         {
-            return new PropertyDescriptorCollection(Configuration.Properties.Select(x => new StylePropertyPropertyDescriptor(x)).ToArray());
+            return new PropertyDescriptorCollection(Configuration.Properties.Select(x => new SectionPropertyDescriptor(x)).ToArray());
         }
 
         PropertyDescriptorCollection ICustomTypeDescriptor.GetProperties(Attribute[] attributes)
@@ -192,7 +192,7 @@ namespace Pelrenor.PersonalISOGEN.ProjectManagerNet.StyleHandling
 
         PropertyDescriptor ICustomTypeDescriptor.GetDefaultProperty()
         {
-            return null;
+            return TypeDescriptor.GetDefaultProperty(this, true);
         }
 
         object ICustomTypeDescriptor.GetEditor(Type editorBaseType)
@@ -218,11 +218,11 @@ namespace Pelrenor.PersonalISOGEN.ProjectManagerNet.StyleHandling
         /// <summary>
         /// A style property, typed by its DataType, read and written through the indexer.
         /// </summary>
-        private class StylePropertyPropertyDescriptor : PropertyDescriptor
+        private class SectionPropertyDescriptor : PropertyDescriptor
         {
             private readonly StyleConfigurationProperty _property;
 
-            public StylePropertyPropertyDescriptor(StyleConfigurationProperty property)
+            public SectionPropertyDescriptor(StyleConfigurationProperty property)
                 : base(property.Name, null)
             {
                 _property = property;

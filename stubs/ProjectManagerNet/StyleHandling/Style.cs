@@ -92,7 +92,7 @@ namespace Pelrenor.PersonalISOGEN.ProjectManagerNet.StyleHandling
         /// </summary>
         public PropertySection OpenPropertySection(string path)
         {
-            return string.IsNullOrEmpty(path) ? RootPropertySection : RootPropertySection[path] as PropertySection;
+            return RootPropertySection[path] as PropertySection;
         }
 
         /// <summary>
