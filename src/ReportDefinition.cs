@@ -915,10 +915,11 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                         break;
                     case NotifyCollectionChangedAction.Remove:
                         // Losing our file entry makes the report disabled; IsEnabled and Append
-                        // are raised by the SupplementaryReportFilesNode setter.
+                        // are raised by the SupplementaryReportFilesNode setter. The removed node is
+                        // a new wrapper, so it is matched with ours by the member it wraps.
                         if (((StyleNode)Changed.OldItems[0]).Path.StartsWith(SUPPLEMENTARY_REPORTFILES, StringComparison.OrdinalIgnoreCase))
                         {
-                            if (IsOurs((StyleNode)Changed.OldItems[0]))
+                            if (SupplementaryReportFilesNode != null && SupplementaryReportFilesNode.Section == ((StyleNode)Changed.OldItems[0]).Section)
                             {
                                 SupplementaryReportFilesNode = null;
                                 RaisePropertyChanged(() => this.FileType);

@@ -141,13 +141,13 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                 }
                 else if (ccArgs.Action == NotifyCollectionChangedAction.Remove)
                 {
-                    // For Reset, Replace or Move actions path stays null and the StartsWith call
-                    // below throws.
+                    // For Reset, Replace or Move actions path stays null, and the settings
+                    // collection may now hold other attributes.
                     path = ((StyleNode) ccArgs.OldItems[0]).Path;
                 }
 
                 //  if the collection that changed is where the attributes are stored...
-                if (path.StartsWith(_owner.ReportSettingsCollectionNode.Path))
+                if (path == null || path.StartsWith(_owner.ReportSettingsCollectionNode.Path))
                 {
                     RaisePropertyChanged(() => IsInCurrentReport);
                 }
@@ -170,9 +170,8 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         /// </returns>
         public override int GetHashCode()
         {
-            // The hash is case sensitive while Equals ignores case, so two Ids that differ only in
-            // case are equal but may hash differently.
-            return Id.GetHashCode();
+            // Ignores case, as Equals does.
+            return StringComparer.OrdinalIgnoreCase.GetHashCode(Id);
         }
 
         public override bool Equals(object obj)

@@ -18,7 +18,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
     {
         /// <summary>
         /// Member nodes keyed by member index, so repeated lookups and enumeration return the same
-        /// node instance until a Move or Remove clears the cache.
+        /// node instance until a Move, Remove, Replace or Reset clears the cache.
         /// </summary>
         protected Dictionary<int, StyleNode> _cachedCollectionNodes;
 
@@ -217,12 +217,20 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                         _cachedCollectionNodes.Clear();
                         mne = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.OldItems[0]), args.OldStartingIndex);
                         break;
-                    case NotifyCollectionChangedAction.Add:
                     case NotifyCollectionChangedAction.Replace:
+                        // The cached node at that index wraps the replaced member, so the cache is
+                        // dropped; the forwarded event carries both the new and the old node.
+                        _cachedCollectionNodes.Clear();
+                        mne = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.NewItems[0]), StyleNode.Create((PropertySection)args.OldItems[0]), args.NewStartingIndex);
+                        break;
+                    case NotifyCollectionChangedAction.Reset:
+                        // A reset carries no items; every cached node may be stale.
+                        _cachedCollectionNodes.Clear();
+                        mne = new NotifyCollectionChangedEventArgs(args.Action);
+                        break;
+                    case NotifyCollectionChangedAction.Add:
                     default:
-                        // Add and Replace keep the cache as it is. Any other action, such as
-                        // Reset, also lands here and reads NewItems[0], so it expects at least one
-                        // new item.
+                        // Add keeps the cache as it is.
                         mne = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.NewItems[0]), args.NewStartingIndex);
                         break;
                 }

@@ -100,7 +100,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                         string collectionName = names[i].Substring(0, names[i].IndexOf("["));
                         StyleCollectionNode collectionNode = currentNode[collectionName] as StyleCollectionNode;
                         int index = int.Parse(names[i].Substring(names[i].IndexOf("[") + 1, names[i].IndexOf("]") - names[i].IndexOf("[") - 1));
-                        currentNode = collectionNode[index];
+                        currentNode = collectionNode == null ? null : collectionNode[index];
                     }
                     else
                     {
@@ -338,8 +338,8 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         }
 
         /// <summary>
-        /// Unlike the modify path, this resolves the PM object inline and uses sectionNode without
-        /// a null check.
+        /// Unlike the modify path, this resolves the PM object inline. As there, a type with no
+        /// definition, or a PM object that is no node, marks nothing.
         /// </summary>
         private void UpdateReportShadowPropertiesForAdd(int index)
         {
@@ -355,14 +355,18 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             }
 
             // Update shadow properties of the PM object
-            string pmObject = (string)_style.ConfigConnection.SupplementaryReportFiles[node.FileType].PMObject;
-            if (pmObject == "Supplementary.ReportFiles")
+            string pmObject = (string)_style.ConfigConnection.SupplementaryReportFiles[node.FileType]?.PMObject;
+            if (pmObject == null || pmObject == "Supplementary.ReportFiles")
             {
                 return;
             }
 
             // Update the PM's object state
             StyleNode sectionNode = GetStyleNode(pmObject);
+            if (sectionNode == null)
+            {
+                return;
+            }
             if (sectionNode.HasPropertyOrSection("Enabled"))
             {
                 AddChangedProperty(pmObject + ".Enabled");

@@ -610,7 +610,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             public override void SetValue(object component, object value)
             {
                 var node = (StyleNode)component;
-                node.SetPropertyValue(_propertyName, value);
+                node[_propertyName] = value;
             }
 
             // This flavor of TypeConverter is capable of creating custom drop

@@ -64,8 +64,8 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             set
             {
                 // Every assignment creates a new descriptor, and it is null for names the node has
-                // no configuration for.
-                var valueUpdateType = Descriptor.DataType;
+                // no configuration for; those are handed to the node as they are.
+                var valueUpdateType = Descriptor?.DataType;
                 switch (valueUpdateType)
                 {
                     case StyleConfigurationProperty.DataTypes.Int:
