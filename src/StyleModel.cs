@@ -98,13 +98,13 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                     {
                         // Collection
                         string collectionName = names[i].Substring(0, names[i].IndexOf("["));
-                        StyleCollectionNode collectionNode = currentNode[collectionName] as StyleCollectionNode;
+                        StyleCollectionNode collectionNode = currentNode.GetPropertyValue(collectionName) as StyleCollectionNode;
                         int index = int.Parse(names[i].Substring(names[i].IndexOf("[") + 1, names[i].IndexOf("]") - names[i].IndexOf("[") - 1));
                         currentNode = collectionNode == null ? null : collectionNode[index];
                     }
                     else
                     {
-                        currentNode = currentNode[names[i]] as StyleNode;
+                        currentNode = currentNode.GetPropertyValue(names[i]) as StyleNode;
                     }
 
                     if (currentNode == null)

@@ -313,7 +313,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             return rtn;
         }
 
-        private object GetPropertyValue(string shortName)
+        internal object GetPropertyValue(string shortName)
         {
             // Section-valued children are cached so that repeated binding reads return the same
             // node instance. Plain values are never cached and are read from the section each
