@@ -111,10 +111,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         {
             if (managerType == typeof(StylePropertyChangedWeakEventManager))
             {
-                // The double cast lets the compiler accept a conversion from EventArgs to
-                // PropertyChangedEventArgs. It still throws at runtime if the manager delivers
-                // anything else.
-                var pcArgs = (PropertyChangedEventArgs) (object) e;
+                var pcArgs = (PropertyChangedEventArgs)e;
 
                 //  if it is the old school panel property...
                 if (pcArgs.PropertyName.StartsWith(_owner.ReportSettingsCollectionNode.Path) &&
@@ -131,7 +128,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
 
             if (managerType == typeof(CollectionChangedEventManager))
             {
-                var ccArgs = (NotifyCollectionChangedEventArgs)(object)e;
+                var ccArgs = (NotifyCollectionChangedEventArgs)e;
                 string path = null;
                 if (ccArgs.Action == NotifyCollectionChangedAction.Add)
                 {

@@ -355,7 +355,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             }
 
             // Update shadow properties of the PM object
-            string pmObject = (string)_style.ConfigConnection.SupplementaryReportFiles[node.FileType]?.PMObject;
+            string pmObject = _style.ConfigConnection.SupplementaryReportFiles[node.FileType]?.PMObject;
             if (pmObject == null || pmObject == "Supplementary.ReportFiles")
             {
                 return;

@@ -240,7 +240,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             {
                 // A new descriptor is created on every call. Callers should compare descriptors by
                 // content, not by identity.
-                return StylePropertyDescriptor.Create(_section, (StyleConfigurationProperty)propertyConfig);
+                return StylePropertyDescriptor.Create(_section, propertyConfig);
             }
 
             return null;
@@ -537,8 +537,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
 
             public override StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
             {
-                var coll = new StandardValuesCollection(_validValues);
-                return coll;
+                return new StandardValuesCollection(_validValues);
             }
         }
 
