@@ -35,7 +35,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             {
                 // Only properties bound to an option switch with configured valid values take
                 // their default from the mapped default valid value; all others default to false.
-                if (this.ISOGENOptionSwitch != 0 && this.ConfigValidValues.Count > 0)
+                if (this.ISOGENOptionSwitch != ISOGENSwitchType.None && this.ConfigValidValues.Count > 0)
                 {
                     var value = this.ConfigValidValues.ValidValueWithMapping(this.ConfigValidValues.DefaultMapping).Value;
                     // The comparison ignores case, so "TRUE" and "true" both give true, and any

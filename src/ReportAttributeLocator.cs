@@ -345,8 +345,8 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                 var reference = sortedList.ElementAt(targetIndex);
                 int referenceStart = GetStart(reference);
 
-                // Remains -1 in a one-item list, which counts as unset.
-                int refWidth = -1;
+                // Remains unset in a one-item list.
+                int refWidth = LAST_WIDTH_UNSET;
                 if (sortedList.Count > 1)
                 {
                     // The width before the source, taken before the starts shift.
