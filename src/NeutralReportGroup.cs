@@ -111,10 +111,10 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         {
           // The owner decides whether the change is accepted and returns the value the flag should
           // end up with.
-          bool oldValue = _owner.UpdateVisibleGroups(this, value);
+          bool acceptedValue = _owner.UpdateVisibleGroups(this, value);
           if (_groupVisible != value) 
           {
-            _groupVisible = oldValue; // restore the "Backing Property" if the update failed.
+            _groupVisible = acceptedValue; // restore the "Backing Property" if the update failed.
             if (_groupVisible) 
             {
               _owner.SelectGroup(this);
@@ -243,8 +243,8 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
     {
       // The list is taken as a copy before removing nodes, so removing from the view does not
       // disturb the loop.
-      IList<StyleNode> l = this.GetSortedList();
-      foreach (StyleNode node in l)
+      IList<StyleNode> columns = this.GetSortedList();
+      foreach (StyleNode node in columns)
       {
         view.Remove(node);
       }

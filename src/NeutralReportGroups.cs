@@ -23,7 +23,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         private readonly StyleNode _view;
         private ObservableCollection<NeutralReportGroup> _nonActiveGroups = null;
         private ObservableCollection<NeutralReportGroup> _activeGroups = null;
-        private ObservableCollection<NeutralReportGroup> _visibeGroups = null;        
+        private ObservableCollection<NeutralReportGroup> _visibleGroups = null;        
         private StyleNode _selectedReportItem;        
 
         #endregion
@@ -39,7 +39,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             _view = view;
             _activeGroups = new ObservableCollection<NeutralReportGroup>();
             _nonActiveGroups = new ObservableCollection<NeutralReportGroup>();
-            _visibeGroups = new ObservableCollection<NeutralReportGroup>();
+            _visibleGroups = new ObservableCollection<NeutralReportGroup>();
 
             foreach (var groupName in allGroupNames) 
             {
@@ -179,7 +179,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                 if (ok)
                 {
                     // If the 'group' was contributing columns we should remove them here, but first store the index of where the group is
-                    int deleter = _activeGroups.IndexOf(group);
+                    int removedIndex = _activeGroups.IndexOf(group);
                     if (group.HasColumns)
                     {
                         // Columns are emptied before the group leaves the active list, and only
@@ -197,7 +197,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
 
                     // Selects the visible group just above the removed one; SelectGroup(int)
                     // clamps -1 up to 0.
-                    SelectGroup(deleter - 1);
+                    SelectGroup(removedIndex - 1);
 
                     OnPropertyChanged("HasAvailableGroups");
                     OnPropertyChanged("NonActiveGroups");
@@ -267,11 +267,11 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         {
             get
             {
-                if (_visibeGroups == null)
+                if (_visibleGroups == null)
                 {
-                    _visibeGroups = new ObservableCollection<NeutralReportGroup>();
+                    _visibleGroups = new ObservableCollection<NeutralReportGroup>();
                 }
-                return _visibeGroups;
+                return _visibleGroups;
             }
         }
 
@@ -383,9 +383,9 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         {
             // Responsible for just limiting the index we send to SelectGroup, which is responsible for 
             // inter-class cleanup and informing other listeners of the property change.
-            index = Math.Max(0, Math.Min((index), _visibeGroups.Count - 1));
+            index = Math.Max(0, Math.Min((index), _visibleGroups.Count - 1));
             //if we return false, then there were no more groups to activate
-            return SelectGroup(_visibeGroups[index]);            
+            return SelectGroup(_visibleGroups[index]);            
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         {
             // If it all works right, we should now be able to convert the group name to the object
             //ATTENTION: groupName is case insensitive
-            var group = GroupByName(_visibeGroups, groupName);
+            var group = GroupByName(_visibleGroups, groupName);
 
             if (group != null)
             {
@@ -453,7 +453,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                 {
                     // We were already on group sort, so get out, and don't resend the property change
                     // indicates we successfully changed from input value to first element
-                    result = _visibeGroups.IndexOf(_selectedGroup) == 0;
+                    result = _visibleGroups.IndexOf(_selectedGroup) == 0;
                 }
             }            
 
@@ -518,22 +518,22 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             if (visible)
             {
                 //always insert with respect to startOffset = 0
-                if (_visibeGroups.Count == 0)
+                if (_visibleGroups.Count == 0)
                 {
                     // The first visible group is added directly; later ones use offset 1 so the
                     // first one keeps index 0.
-                    _visibeGroups.Add(group);
+                    _visibleGroups.Add(group);
                 }
                 else
                 {
-                    _visibeGroups.Insert(GetInsertIndex(_visibeGroups, group.GroupName, 1), group);
+                    _visibleGroups.Insert(GetInsertIndex(_visibleGroups, group.GroupName, 1), group);
                 }
             }
             else if (CanDeleteGroup(group))
             {
                 // if we were given a group that should be removed but wasn't in the collection to begin with,
                 // don't remove something that doesn't exist. That would be pointless
-                _visibeGroups.Remove(group);
+                _visibleGroups.Remove(group);
                 isAdd = false;
             }
 
@@ -567,7 +567,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
 
         public ReportAttributeLocator GetAttributeLocator(string groupName)
         {
-            NeutralReportGroup searchedGroup = GroupByName(_visibeGroups, groupName);
+            NeutralReportGroup searchedGroup = GroupByName(_visibleGroups, groupName);
             if (searchedGroup != null)
             {
                 return searchedGroup.AttributeLocator;

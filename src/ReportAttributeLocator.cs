@@ -99,10 +99,10 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             else
             {
                 // MaxChars of zero or less falls back to width 10.
-                int end = int.Parse(sortedList.ElementAt(index)["MaxChars"].ToString());
-                if (end > 0)
+                int maxChars = int.Parse(sortedList.ElementAt(index)["MaxChars"].ToString());
+                if (maxChars > 0)
                 {
-                    result = end;
+                    result = maxChars;
                 }
                 else
                 {

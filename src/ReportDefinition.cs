@@ -61,20 +61,20 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         private IList<string> GetGroupNames()
         {
             //Look for existing groups
-            IList<string> NamesOfGroups = new List<string>();
+            IList<string> namesOfGroups = new List<string>();
             if (IsNeutralReport)
             {
                 foreach (StyleNode node in (StyleCollectionNode)_reportSettingsNode)
                 {
                     string group = node[GROUP].ToString();
-                    if (!string.IsNullOrEmpty(group) && !NamesOfGroups.Contains(group))
+                    if (!string.IsNullOrEmpty(group) && !namesOfGroups.Contains(group))
                     {
-                        NamesOfGroups.Add(group);
+                        namesOfGroups.Add(group);
                     }
                 }
             }
 
-            return NamesOfGroups;
+            return namesOfGroups;
         }
 
         private string[] GetAvailableGroupNames()
@@ -863,26 +863,26 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         {
             if (managerType == typeof(StylePropertyChangedWeakEventManager))
             {
-                PropertyChangedEventArgs PropertyChanged = (PropertyChangedEventArgs)e;
+                PropertyChangedEventArgs propertyChangedArgs = (PropertyChangedEventArgs)e;
 
-                if (PropertyChanged.PropertyName.StartsWith(SUPPLEMENTARY_REPORTFILES, StringComparison.OrdinalIgnoreCase))
+                if (propertyChangedArgs.PropertyName.StartsWith(SUPPLEMENTARY_REPORTFILES, StringComparison.OrdinalIgnoreCase))
                 {
                     // Only changes inside an indexed entry carry a node to pass on; changes to the
                     // collection itself are ignored here.
-                    if (PropertyChanged.PropertyName.Contains("]"))
+                    if (propertyChangedArgs.PropertyName.Contains("]"))
                     {
                         // The path before the first ']' (bracket included) names the file entry
                         // node, and the text after "]." is the member that changed. For example, a
                         // change path of the form "Supplementary.ReportFiles[2].Enabled" gives
                         // node path "Supplementary.ReportFiles[2]" and member "Enabled".
-                        OnSupplementaryReportFilesChanged(PropertyChanged.PropertyName.Substring(PropertyChanged.PropertyName.IndexOf("].") + 2), _styleModel.GetStyleNode(PropertyChanged.PropertyName.Substring(0, PropertyChanged.PropertyName.IndexOf(']') + 1)));
+                        OnSupplementaryReportFilesChanged(propertyChangedArgs.PropertyName.Substring(propertyChangedArgs.PropertyName.IndexOf("].") + 2), _styleModel.GetStyleNode(propertyChangedArgs.PropertyName.Substring(0, propertyChangedArgs.PropertyName.IndexOf(']') + 1)));
                     }
                 }
-                else if (PropertyChanged.PropertyName.StartsWith(_reportSettingsNode.Path))
+                else if (propertyChangedArgs.PropertyName.StartsWith(_reportSettingsNode.Path))
                 {
-                    this.OnReportDefinitionChanged(PropertyChanged.PropertyName);
+                    this.OnReportDefinitionChanged(propertyChangedArgs.PropertyName);
 
-                    string property = PropertyChanged.PropertyName.Substring(PropertyChanged.PropertyName.LastIndexOf(".") + 1);
+                    string property = propertyChangedArgs.PropertyName.Substring(propertyChangedArgs.PropertyName.LastIndexOf(".") + 1);
                     // A change to a column's Start or Group changes its place in the sorted lists,
                     // so the column views must refresh.
                     if (property.Equals(START, StringComparison.OrdinalIgnoreCase) || property.Equals(GROUP, StringComparison.OrdinalIgnoreCase))
@@ -893,18 +893,18 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
             }
             else if (managerType == typeof(CollectionChangedEventManager))
             {
-                NotifyCollectionChangedEventArgs Changed = (NotifyCollectionChangedEventArgs)e;
+                NotifyCollectionChangedEventArgs collectionChangedArgs = (NotifyCollectionChangedEventArgs)e;
 
-                switch (Changed.Action)
+                switch (collectionChangedArgs.Action)
                 {
                     case NotifyCollectionChangedAction.Add:
                         // Only the first added item is examined; the event managers are expected
                         // to report one node per change.
-                        if (((StyleNode)Changed.NewItems[0]).Path.StartsWith(SUPPLEMENTARY_REPORTFILES, StringComparison.OrdinalIgnoreCase))
+                        if (((StyleNode)collectionChangedArgs.NewItems[0]).Path.StartsWith(SUPPLEMENTARY_REPORTFILES, StringComparison.OrdinalIgnoreCase))
                         {
-                            if (IsOurs((StyleNode)Changed.NewItems[0]) && SupplementaryReportFilesNode == null)
+                            if (IsOurs((StyleNode)collectionChangedArgs.NewItems[0]) && SupplementaryReportFilesNode == null)
                             {
-                                SupplementaryReportFilesNode = (StyleNode)Changed.NewItems[0];
+                                SupplementaryReportFilesNode = (StyleNode)collectionChangedArgs.NewItems[0];
                                 RaisePropertyChanged(() => this.FileType);
                             }
                         }
@@ -917,9 +917,9 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                         // Losing our file entry makes the report disabled; IsEnabled and Append
                         // are raised by the SupplementaryReportFilesNode setter. The removed node is
                         // a new wrapper, so it is matched with ours by the member it wraps.
-                        if (((StyleNode)Changed.OldItems[0]).Path.StartsWith(SUPPLEMENTARY_REPORTFILES, StringComparison.OrdinalIgnoreCase))
+                        if (((StyleNode)collectionChangedArgs.OldItems[0]).Path.StartsWith(SUPPLEMENTARY_REPORTFILES, StringComparison.OrdinalIgnoreCase))
                         {
-                            if (SupplementaryReportFilesNode != null && SupplementaryReportFilesNode.Section == ((StyleNode)Changed.OldItems[0]).Section)
+                            if (SupplementaryReportFilesNode != null && SupplementaryReportFilesNode.Section == ((StyleNode)collectionChangedArgs.OldItems[0]).Section)
                             {
                                 SupplementaryReportFilesNode = null;
                                 RaisePropertyChanged(() => this.FileType);

@@ -200,7 +200,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                 // The event is translated so listeners get StyleNode items instead of the
                 // underlying PropertySection members.
                 var args = (NotifyCollectionChangedEventArgs)e;
-                NotifyCollectionChangedEventArgs mne;
+                NotifyCollectionChangedEventArgs nodeArgs;
                 switch (args.Action)
                 {
                     case NotifyCollectionChangedAction.Move:
@@ -208,33 +208,33 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
                         // Moved positions shift the index keys of cached member nodes, so the
                         // whole cache is dropped and members are rebuilt on next access. The
                         // forwarded node is freshly created, not taken from the cache.
-                        mne = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.NewItems[0]), args.NewStartingIndex, args.OldStartingIndex);
+                        nodeArgs = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.NewItems[0]), args.NewStartingIndex, args.OldStartingIndex);
                         break;
                     case NotifyCollectionChangedAction.Remove:
                         // Removal shifts every later index down by one, so cached nodes keyed by
                         // old indices would point at the wrong members; clearing the cache forces
                         // recreation.
                         _cachedCollectionNodes.Clear();
-                        mne = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.OldItems[0]), args.OldStartingIndex);
+                        nodeArgs = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.OldItems[0]), args.OldStartingIndex);
                         break;
                     case NotifyCollectionChangedAction.Replace:
                         // The cached node at that index wraps the replaced member, so the cache is
                         // dropped; the forwarded event carries both the new and the old node.
                         _cachedCollectionNodes.Clear();
-                        mne = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.NewItems[0]), StyleNode.Create((PropertySection)args.OldItems[0]), args.NewStartingIndex);
+                        nodeArgs = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.NewItems[0]), StyleNode.Create((PropertySection)args.OldItems[0]), args.NewStartingIndex);
                         break;
                     case NotifyCollectionChangedAction.Reset:
                         // A reset carries no items; every cached node may be stale.
                         _cachedCollectionNodes.Clear();
-                        mne = new NotifyCollectionChangedEventArgs(args.Action);
+                        nodeArgs = new NotifyCollectionChangedEventArgs(args.Action);
                         break;
                     case NotifyCollectionChangedAction.Add:
                     default:
                         // Add keeps the cache as it is.
-                        mne = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.NewItems[0]), args.NewStartingIndex);
+                        nodeArgs = new NotifyCollectionChangedEventArgs(args.Action, StyleNode.Create((PropertySection)args.NewItems[0]), args.NewStartingIndex);
                         break;
                 }
-                RaiseCollectionChanged(mne);
+                RaiseCollectionChanged(nodeArgs);
                 return true;
             }
 

@@ -47,10 +47,10 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         /// </summary>
         ~StyleModel()
         {
-            StyleObserver currentValue;
-            if (_styleObservers.TryGetValue(this, out currentValue))
+            StyleObserver observer;
+            if (_styleObservers.TryGetValue(this, out observer))
             {
-                currentValue.Detach();
+                observer.Detach();
             }
         }
 
@@ -447,8 +447,8 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
 
                 // Trims the last segment of FullPath the same way as for member properties, so
                 // only additions to the report file collection go on to update shadow properties.
-                string fullPath = e.StyleConfigurationElement.FullPath.Substring(0, e.StyleConfigurationElement.FullPath.LastIndexOf('.'));
-                if (fullPath == "Supplementary.ReportFiles")
+                string collectionPath = e.StyleConfigurationElement.FullPath.Substring(0, e.StyleConfigurationElement.FullPath.LastIndexOf('.'));
+                if (collectionPath == "Supplementary.ReportFiles")
                 {
                     model.UpdateReportShadowPropertiesForAdd(e.Index);
                 }

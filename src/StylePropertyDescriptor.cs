@@ -131,7 +131,7 @@ namespace Pelrenor.PersonalISOGEN.ISOGENControlPanel.Models
         {
             get
             {
-                // The gallery image service is fetched from the Prism service locator on every
+                // The gallery image service is fetched from the common service locator on every
                 // access, so a registered IGalleryImageService must exist before this is read.
                 var galleryImageService = (GalleryImages.IGalleryImageService)CommonServiceLocator.ServiceLocator.Current.
                                                                 GetInstance(typeof(GalleryImages.IGalleryImageService));
